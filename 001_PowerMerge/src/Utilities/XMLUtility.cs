@@ -32,7 +32,7 @@ namespace Power_Merge.Utilities
             // each request.
             doc.Root.Add(new XAttribute("page", pageNumber));
             doc.Root.Add(new XAttribute("count", pageSize));
-            doc.Root.Add(new XAttribute("count", true));
+            doc.Root.Add(new XAttribute("returntotalrecordcount", true));
             // Leave the cookie null for the first page. Later pages pass the cookie returned by
             // the previous page.
             if (cookie != null)

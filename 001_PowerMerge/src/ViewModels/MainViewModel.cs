@@ -14,6 +14,7 @@ namespace Power_Merge.ViewModels
     using Power_Merge;
     using System.Windows.Threading;
     using AttributeEntry = TelriNia.Xrm.OrganizationService.KeyValuePair<string, object>;
+    using AttributeCollection = TelriNia.Xrm.OrganizationService.AttributeCollection;
     #endregion // Using Directives
     public class MainViewModel : IPowerPack, IRegistration, INotifyPropertyChanged
     {

@@ -5,8 +5,6 @@ using System.Text;
 using System.Collections.ObjectModel;
 using System.Json;
 using System.Windows.Browser;
-using System.Windows.Data;
-using System.Windows.Controls;
 using TelriNia.Xrm.PowerPack.Service;
 
 namespace TelriNia.Xrm.PowerPack.PowerMergeConfiguration

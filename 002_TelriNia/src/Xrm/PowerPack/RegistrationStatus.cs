@@ -1,0 +1,8 @@
+namespace TelriNia.Xrm.PowerPack
+{
+    public enum RegistrationStatus
+    {
+        Unknown,
+        InactiveService
+    }
+}
