@@ -106,7 +106,7 @@ namespace Power_Merge.ViewModels
             set
             {
                 regProgress = value;
-                RaisePropertyChanged("RegistrationProgress");
+                RaisePropertyChanged("RegProgress");
             }
         }
         #endregion Properties for support in power pack
@@ -446,7 +446,7 @@ namespace Power_Merge.ViewModels
             set
             {
                 systemViewsCollection = value;
-                RaisePropertyChanged("SelectedSystemViewRecords");
+                RaisePropertyChanged("SystemViewsRecords");
             }
         }
 
@@ -553,15 +553,15 @@ namespace Power_Merge.ViewModels
         {
             try
             {
-                // Returned type code used to filter views: 2 for account, 4 for lead, and 1 for
-                // any other entity.
-                int _ReturnedTypeCode = 1;
+                // Returned type code used to filter views: 1 for account, 4 for lead, and 2 (contact)
+                // for any other entity.
+                int _ReturnedTypeCode = 2;
 
                 if (!string.IsNullOrEmpty(SelectedEntityName))
                 {
                     if (SelectedEntityName == "account")
                     {
-                        _ReturnedTypeCode = 2;
+                        _ReturnedTypeCode = 1;
                     }
                     else if (SelectedEntityName == "lead")
                     {
