@@ -35,6 +35,7 @@ namespace TelriNia.Xrm.PowerPack.PowerMergeConfiguration
             // test.
             if (ti.Header.ToString() == "Settings")
             {
+                _vm.RetrieveSetup();
             }
         }
 

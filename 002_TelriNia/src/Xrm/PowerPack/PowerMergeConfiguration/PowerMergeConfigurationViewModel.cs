@@ -156,6 +156,42 @@ namespace TelriNia.Xrm.PowerPack.PowerMergeConfiguration
         }
 
         /// <summary>
+        /// Lists the setup values: the records of ConfigKey's entity whose name starts with the setting
+        /// prefix, each with its value as last saved.
+        /// </summary>
+        public void RetrieveSetup()
+        {
+            try
+            {
+                IsBusy = true;
+                ConfigurationEntity key = ConfigKey;
+                ScriptObject objSO = CrmODataService.RetrieveMultipleSync(key.EntityName);
+                if (!(bool)objSO.GetProperty("success"))
+                {
+                    DisplayError((string)objSO.GetProperty("status"), (string)objSO.GetProperty("responseText"));
+                    return;
+                }
+                _SetupProperties.Clear();
+                foreach (JsonObject record in (JsonArray)JsonValue.Parse((string)objSO.GetProperty("responseText"))["value"])
+                {
+                    string name = (string)record[key.POName];
+                    if (name.StartsWith(_sSettingPrefix))
+                    {
+                        JsonValue value;
+                        record.TryGetValue(key.POValue, out value);
+                        string text = GetTextFromJSONObject(value);
+                        _SetupProperties.Add(new PropertyItem { Id = new Guid((string)record[key.PrimaryKey.ToLower()]), Name = name, Value = text, OValue = text });
+                    }
+                }
+                IsBusy = false;
+            }
+            catch (Exception ex)
+            {
+                DisplayException(ex);
+            }
+        }
+
+        /// <summary>
         /// Saves each setup item in turn, synchronously. An exception stops the remaining items,
         /// and IsBusy is then cleared by the message display.
         /// </summary>
@@ -235,13 +271,13 @@ namespace TelriNia.Xrm.PowerPack.PowerMergeConfiguration
                 }
                 else
                 {
-                    if (JSON.JsonType == JsonType.String || JSON.JsonType == JsonType.Boolean) // Extract the Text from the result object
+                    if (JSON.JsonType == JsonType.String) // Extract the Text from the result object
                     {
                         Result = (string)JSON;
                     }
                     else
                     {
-                        if (JSON.JsonType == JsonType.Number) // Extract the Text from the result object
+                        if (JSON.JsonType == JsonType.Number || JSON.JsonType == JsonType.Boolean) // Extract the Text from the result object
                         {
                             Result = JSON.ToString();
                         }
