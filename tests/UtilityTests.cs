@@ -25,8 +25,8 @@ namespace Tests
             Assert.Equal(new[] { "1", "5000", "true" }, new[] { "page", "count", "returntotalrecordcount" }.Select(a => (string)fetch.Attribute(a)));
             Assert.Null(fetch.Attribute("paging-cookie"));
             XElement entity = fetch.Element("entity");
-            Assert.Equal(new[] { "statecode", "telephone1" }, entity.Elements("attribute").Select(a => (string)a.Attribute("attribute")));
-            Assert.Equal(new[] { "emailaddress1", "lastname" }, entity.Elements("filter").Where(f => f.Attribute("type") == null).Select(f => (string)f.Attribute("attribute")));
+            Assert.Equal(new[] { "statecode", "telephone1" }, entity.Elements("attribute").Select(a => (string)a.Attribute("name")));
+            Assert.Equal(new[] { "emailaddress1", "lastname" }, entity.Elements("filter").Where(f => f.Attribute("type") == null).Select(NotNullField));
 
             string cookie = "<cookie page=\"1\"><contactid last=\"x\" /></cookie>";
             string second = XMLUtility.AddPaggingInformation(View, 2, 5000, cookie, false, true, false, true, attributes);
@@ -34,7 +34,14 @@ namespace Tests
             fetch = XElement.Parse(second);
             Assert.Equal("2", (string)fetch.Attribute("page"));
             Assert.Equal(cookie, (string)fetch.Attribute("paging-cookie"));
-            Assert.Equal(new[] { "firstname", "fullname" }, fetch.Element("entity").Elements("filter").Where(f => f.Attribute("type") == null).Select(f => (string)f.Attribute("attribute")));
+            Assert.Equal(new[] { "firstname", "fullname" }, fetch.Element("entity").Elements("filter").Where(f => f.Attribute("type") == null).Select(NotNullField));
+        }
+
+        private static string NotNullField(XElement filter)
+        {
+            XElement condition = filter.Elements().Single();
+            Assert.Equal("not-null", (string)condition.Attribute("operator"));
+            return (string)condition.Attribute("attribute");
         }
 
         [Fact]

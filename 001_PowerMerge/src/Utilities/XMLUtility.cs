@@ -48,7 +48,7 @@ namespace Power_Merge.Utilities
                 {
 
 
-                    if (attr.Attribute("attribute").Value.ToString() == EntityHelper.fn_State_Code)
+                    if (attr.Attribute("name").Value.ToString() == EntityHelper.fn_State_Code)
                     {
                         isStateAvailable = true;
                         break;
@@ -58,7 +58,7 @@ namespace Power_Merge.Utilities
                 if (isStateAvailable == false)
                 {
                     XElement filter = new XElement("attribute");
-                    filter.Add(new XAttribute("attribute", EntityHelper.fn_State_Code));
+                    filter.Add(new XAttribute("name", EntityHelper.fn_State_Code));
                     entity.Add(filter);
                 }
               
@@ -66,38 +66,34 @@ namespace Power_Merge.Utilities
                 foreach (var item in attributes)
                 {
                     XElement filter = new XElement("attribute");
-                    filter.Add(new XAttribute("attribute", item.attributename));
+                    filter.Add(new XAttribute("name", item.attributename));
                     entity.Add(filter);
                 }
 
                 // Adds one filter element for each checked field, in a fixed order: email, first
-                // name, last name, account name.
+                // name, last name, account name. Each keeps only records that hold that field.
                 if (IsEmailChecked)
                 {
                     XElement filter = new XElement("filter");
-                    filter.Add(new XAttribute("condition", false));
-                    filter.Add(new XAttribute("attribute", EntityHelper.fn_Email));
+                    filter.Add(new XElement("condition", new XAttribute("attribute", EntityHelper.fn_Email), new XAttribute("operator", "not-null")));
                     entity.Add(filter);
                 }
                 if (IsFirstNameChecked)
                 {
                     XElement filter = new XElement("filter");
-                    filter.Add(new XAttribute("condition", false));
-                    filter.Add(new XAttribute("attribute", EntityHelper.fn_First_Name));
+                    filter.Add(new XElement("condition", new XAttribute("attribute", EntityHelper.fn_First_Name), new XAttribute("operator", "not-null")));
                     entity.Add(filter);
                 }
                 if (IsLastNameChecked)
                 {
                     XElement filter = new XElement("filter");
-                    filter.Add(new XAttribute("condition", false));
-                    filter.Add(new XAttribute("attribute", EntityHelper.fn_Last_Name));
+                    filter.Add(new XElement("condition", new XAttribute("attribute", EntityHelper.fn_Last_Name), new XAttribute("operator", "not-null")));
                     entity.Add(filter);
                 }
                 if (IsAccountNameChecked)
                 {
                     XElement filter = new XElement("filter");
-                    filter.Add(new XAttribute("condition", false));
-                    filter.Add(new XAttribute("attribute", EntityHelper.fn_AccountName));
+                    filter.Add(new XElement("condition", new XAttribute("attribute", EntityHelper.fn_AccountName), new XAttribute("operator", "not-null")));
                     entity.Add(filter);
                 }
 
