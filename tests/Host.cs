@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using System.Windows;
 using System.Xml.Linq;
 using Power_Merge.ViewModels;
@@ -26,18 +25,6 @@ namespace Tests
             Assert.True(Deployment.Current.Dispatcher.WaitIdle());
         }
 
-        /// <summary>Waits for work on a thread of the code's own, then for the UI thread.</summary>
-        public static void Until(Func<bool> done)
-        {
-            DateTime end = DateTime.Now.AddSeconds(30);
-            while (!done())
-            {
-                Assert.True(DateTime.Now < end);
-                Thread.Sleep(5);
-            }
-            Idle();
-        }
-
         public static Entity Record(string entity, int state, params object[] attributes)
         {
             Entity record = new Entity { LogicalName = entity };
@@ -60,6 +47,7 @@ namespace Tests
             MainViewModel page = new MainViewModel();
             page.SelectedEntityName = entity;
             Idle();
+            MessageBox.Shown.Clear(); // the refused metadata request's message
             page.getSelectedEntitySystemViews(null);
             Idle();
             page.SelectedSystemView = page.SystemViewsRecords.Single(v => v.Name == view);

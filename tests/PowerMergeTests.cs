@@ -34,6 +34,8 @@ namespace Tests
             page.SelectedEntityName = " Contact ";
             Host.Idle();
             Assert.Empty(page.SystemViewsRecords);
+            Assert.Equal("Error occurred while retrieving entity metadata,please try again Error: The organization does not support the request ''.", MessageBox.Shown.Single());
+            Assert.True(page.IsControlEnabled);
             page.getSelectedEntitySystemViews(null);
             Host.Idle();
             Assert.Equal(new[] { "Active Contacts", "Contacts: Email" }, page.SystemViewsRecords.Select(v => v.Name));
@@ -74,8 +76,12 @@ namespace Tests
         {
             Host.Start();
             MainViewModel page = Host.Open("contact", "Active Contacts");
+            bool onTheUIThread = true;
+            page.EntityRecordsCollection.CollectionChanged += (sender, e) => onTheUIThread &= Deployment.Current.Dispatcher.CheckAccess();
             page.CheckForDuplicateRecords();
-            Host.Until(() => page.DuplicateCountText != "");
+            Host.Idle();
+            Assert.True(onTheUIThread);
+            Assert.True(page.IsControlEnabled);
             Assert.Equal("4", page.DuplicateCountText);
             Assert.Equal(new[] { John1, John2, Mary3, Mary4 }, page.EntityRecordsCollection.Select(r => r.Primary_Id).OrderBy(id => id));
         }
@@ -106,17 +112,26 @@ namespace Tests
             organization.Add(Host.Record("contact", 0, "emailaddress1", ""));
             Guid[] name = { organization.Add(Host.Record("contact", 0, "firstname", " Bob ", "lastname", "LEE")), organization.Add(Host.Record("contact", 0, "firstname", "bob", "lastname", "Lee ")) };
             organization.Add(Host.Record("contact", 0, "firstname", "Bob", "lastname", "Leeds"));
+            organization.View("By first and full name", 2, "contact", "firstname", "fullname");
+            Guid[] fullName = { organization.Add(Host.Record("contact", 0, "firstname", "Sue", "lastname", "Day", "fullname", "Sue Day")), organization.Add(Host.Record("contact", 0, "firstname", "Sue", "lastname", "Dey", "fullname", "Sue Day")) };
+            Guid otherFirstName = organization.Add(Host.Record("contact", 0, "firstname", "Kim", "fullname", "Sue Day"));
 
             MainViewModel page = Host.Open("contact", "By email");
             page.CheckForDuplicateRecords();
-            Host.Until(() => page.DuplicateCountText != "");
+            Host.Idle();
             Assert.Equal(email, page.EntityRecordsCollection.Select(r => r.Primary_Id));
 
             page.SelectedSystemView = page.SystemViewsRecords.Single(v => v.Name == "By name");
             Host.Idle();
             page.CheckForDuplicateRecords();
-            Host.Until(() => page.DuplicateCountText != "");
+            Host.Idle();
             Assert.Equal(name, page.EntityRecordsCollection.Select(r => r.Primary_Id));
+
+            page.SelectedSystemView = page.SystemViewsRecords.Single(v => v.Name == "By first and full name");
+            Host.Idle();
+            page.CheckForDuplicateRecords();
+            Host.Idle();
+            Assert.Equal(fullName, page.EntityRecordsCollection.Select(r => r.Primary_Id).Where(id => fullName.Contains(id) || id == otherFirstName));
         }
 
         [Fact]

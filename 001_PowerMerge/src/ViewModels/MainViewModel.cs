@@ -925,14 +925,11 @@ namespace Power_Merge.ViewModels
         public void CheckForDuplicateRecords()
         {
 
-            // The button state and duplicate detection each run on their own thread. Property
-            // changes reach the UI because RaisePropertyChanged marshals them.
-            Thread t_ManageMergeBtn = new Thread(ManageMergeButton);
-            Thread t_CheckDuplicateRecords = new Thread(IdentifyDuplicateRecords);
-           
+            // The button state and duplicate detection run in that order on the UI thread, which
+            // owns the bound list of duplicates.
             mergeableRecordsCount = 0;          
-            t_ManageMergeBtn.Start();
-            t_CheckDuplicateRecords.Start();
+            Deployment.Current.Dispatcher.BeginInvoke(() => { ManageMergeButton(); });
+            Deployment.Current.Dispatcher.BeginInvoke(() => { IdentifyDuplicateRecords(); });
         
         }
 
@@ -1002,7 +999,7 @@ namespace Power_Merge.ViewModels
         /// <summary>
         /// Email is checked first, then first name, last name and account name. Each later key
         /// narrows the list found so far. A key searches the whole page only when the list is empty
-        /// and the earlier keys named in its condition are unchecked. Email is matched ignoring
+        /// and every earlier key is unchecked. Email is matched ignoring
         /// case; names also ignore surrounding spaces. The record itself is excluded by id, and a
         /// record with an empty value for a key is not matched on it.
         /// </summary>
@@ -1055,7 +1052,7 @@ namespace Power_Merge.ViewModels
                                                           && e.AccountName.ToLower().Trim() == record.AccountName.ToLower().Trim()
                                                           && e.Primary_Id != record.Primary_Id
                                                           ).ToList();
-                else if (!IsEmailChecked)
+                else if (!IsEmailChecked && !IsFirstNameChecked && !IsLastNameChecked)
                     lstDuplicates = entityRecordsCollection.Where(e => (e.State_Code == "0" || e.State_Code == "1")
                                                   && !string.IsNullOrEmpty(e.AccountName)
                                                   && e.AccountName.ToLower().Trim() == record.AccountName.ToLower().Trim()
@@ -1466,8 +1463,13 @@ namespace Power_Merge.ViewModels
                 ProgressBarVisibility = Visibility.Visible;
                 IAsyncResult result = service.BeginExecute(request, RetrieveEntityMetadataCallBack, service);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                {
+                    MessageBox.Show(string.Format("Error occurred while retrieving entity metadata,please try again Error: {0}", ex.Message));
+                });
+                ProgressBarVisibility = Visibility.Collapsed;
             }
         }
 
@@ -1496,8 +1498,13 @@ namespace Power_Merge.ViewModels
                 // before any records are fetched.
                 getSelectedEntitySystemViews(null);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                {
+                    MessageBox.Show(string.Format("Error occurred while retrieving entity metadata,please try again Error: {0}", ex.Message));
+                });
+                ProgressBarVisibility = Visibility.Collapsed;
             }
         }
 
