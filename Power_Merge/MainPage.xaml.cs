@@ -39,7 +39,7 @@ namespace Power_Merge
             // field does not allow a merge.
             if (!(_viewModel.IsEmailEnabled && _viewModel.IsEmailChecked || _viewModel.IsFirstNameEnabled && _viewModel.IsFirstNameChecked || _viewModel.IsLastNameEnabled && _viewModel.IsLastNameChecked || _viewModel.IsAccountNameEnabled && _viewModel.IsAccountNameChecked))
             {
-                MessageBoxResult result = MessageBox.Show("Please select a matching option to merge records.");
+                MessageBox.Show("Please select a matching option to merge records.");
             }
             else
             {
@@ -61,7 +61,7 @@ namespace Power_Merge
         {
             // Calls a script function named CloseWindow on the host page and ignores its return
             // value.
-            object retVal = HtmlPage.Window.Invoke("CloseWindow");
+            HtmlPage.Window.Invoke("CloseWindow");
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)

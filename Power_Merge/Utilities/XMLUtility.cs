@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using Power_Merge.Utilities;
 
 namespace Power_Merge.Utilities
 {
@@ -26,7 +25,7 @@ namespace Power_Merge.Utilities
         {
             // First strips a filter and the attribute elements from the query, so it selects only
             // the attributes added below.
-            bool isCondAvaialble = CheckForActiveCondition(ref fetchXML);
+            CheckForActiveCondition(ref fetchXML);
             XDocument doc = XDocument.Parse(fetchXML);
             // Page and size go on the root fetch element. The caller supplies the page number for
             // each request.
@@ -48,7 +47,7 @@ namespace Power_Merge.Utilities
                 {
 
 
-                    if (attr.Attribute("name").Value.ToString() == EntityHelper.fn_State_Code)
+                    if (attr.Attribute("name").Value == EntityHelper.fn_State_Code)
                     {
                         isStateAvailable = true;
                         break;

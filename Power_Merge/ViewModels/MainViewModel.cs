@@ -11,7 +11,6 @@ namespace Power_Merge.ViewModels
     using Power_Merge.Utilities;
     using System.Linq;
     using System.Threading;
-    using Power_Merge;
     using System.Windows.Threading;
     using AttributeEntry = TelriNia.Xrm.OrganizationService.KeyValuePair<string, object>;
     using AttributeCollection = TelriNia.Xrm.OrganizationService.AttributeCollection;
@@ -659,7 +658,7 @@ namespace Power_Merge.ViewModels
             {
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
-                    MessageBoxResult result = MessageBox.Show(string.Format("Error occurred while retreiving Entity's systemviews,please try again Error: {0}", ex.Message));
+                    MessageBox.Show(string.Format("Error occurred while retreiving Entity's systemviews,please try again Error: {0}", ex.Message));
                 });
                 ProgressBarVisibility = Visibility.Collapsed;
             }
@@ -761,7 +760,7 @@ namespace Power_Merge.ViewModels
                             
                         }
                         if (service == null) service = ServiceUtility.GetSoapService();
-                        IAsyncResult a = service.BeginRetrieveMultiple(fetchExpression, RetrieveSelectedViewRecordsCallBack, service);
+                        service.BeginRetrieveMultiple(fetchExpression, RetrieveSelectedViewRecordsCallBack, service);
 
                         ProgressBarVisibility = Visibility.Visible;
                     }
@@ -827,7 +826,7 @@ namespace Power_Merge.ViewModels
             {
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
-                    MessageBoxResult result = MessageBox.Show(string.Format("Error occurred while retreiving record,please try again Error: {0}", ex.Message + "\nInner Exception" + (ex.InnerException != null ? ex.InnerException.ToString() : string.Empty)));
+                    MessageBox.Show(string.Format("Error occurred while retreiving record,please try again Error: {0}", ex.Message + "\nInner Exception" + (ex.InnerException != null ? ex.InnerException.ToString() : string.Empty)));
                 });
                 ProgressBarVisibility = Visibility.Collapsed;
 
@@ -990,7 +989,7 @@ namespace Power_Merge.ViewModels
             {
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
-                    MessageBoxResult result = MessageBox.Show(string.Format("Error occurred while identifying duplicate records,please try again Error: {0}", ex.Message));
+                    MessageBox.Show(string.Format("Error occurred while identifying duplicate records,please try again Error: {0}", ex.Message));
                 });
             }
             RaisePropertyChanged("MergeEntityText");
@@ -1303,7 +1302,7 @@ namespace Power_Merge.ViewModels
             try
             {
                 IOrganizationService service = (IOrganizationService)asynchResult.AsyncState;
-                OrganizationResponse merged = service.EndExecute(asynchResult);
+                service.EndExecute(asynchResult);
             }
 
             catch (Exception ex)
@@ -1461,7 +1460,7 @@ namespace Power_Merge.ViewModels
                     service = ServiceUtility.GetSoapService();
                 }
                 ProgressBarVisibility = Visibility.Visible;
-                IAsyncResult result = service.BeginExecute(request, RetrieveEntityMetadataCallBack, service);
+                service.BeginExecute(request, RetrieveEntityMetadataCallBack, service);
             }
             catch (Exception ex)
             {

@@ -15,9 +15,7 @@ namespace TelriNia.Prirator.CRM.UserControls
 
         protected override DependencyObject GetContainerForItemOverride()
         {
-            ToolBarButton b = new ToolBarButton(this);
-
-            return b;
+            return new ToolBarButton(this);
         }
     }
 }

@@ -361,13 +361,11 @@ namespace TelriNia.Xrm.PowerPack.PowerMergeConfiguration
         private void DisplayMessage(string msg)
         {
             //dispatch to the main UI thread
-            System.Windows.Threading.DispatcherOperation op =
-                Deployment.Current.Dispatcher.BeginInvoke(delegate()
-                {
-                    IsBusy = false;
-                    MessageBoxResult response = MessageBox.Show(msg, "Exception", MessageBoxButton.OK);
-                });
-                
+            Deployment.Current.Dispatcher.BeginInvoke(delegate()
+            {
+                IsBusy = false;
+                MessageBox.Show(msg, "Exception", MessageBoxButton.OK);
+            });
         }
         #endregion
     }
