@@ -11,7 +11,7 @@ namespace Power_Merge.Utilities
         /// <summary>
         /// Returns display text for a field value, or null when the value is null.
         /// </summary>
-        public static string GetAttributeValue(object pobjAttributeValue, string pstrAttributeName, Entity pstrEntity)
+        public static string GetAttributeValue(object pobjAttributeValue, string pstrAttributeName, Entity pobjEntity)
         {
 
             string strAttributeValue = null;
@@ -25,7 +25,7 @@ namespace Power_Merge.Utilities
                 {
                     // Takes the first formatted value whose key matches the field name; the entity
                     // must be non-null for non-Money, non-int values.
-                    KeyValuePair<string, string> formattedvalues = pstrEntity.FormattedValues.Where(c => c.Key == pstrAttributeName).FirstOrDefault();
+                    KeyValuePair<string, string> formattedvalues = pobjEntity.FormattedValues.Where(c => c.Key == pstrAttributeName).FirstOrDefault();
                     if (formattedvalues != null)
                         strAttributeValue = formattedvalues.Value;
                 }

@@ -56,17 +56,17 @@ namespace Power_Merge.Utilities
                 }
                 if (isStateAvailable == false)
                 {
-                    XElement filter = new XElement("attribute");
-                    filter.Add(new XAttribute("name", EntityHelper.fn_State_Code));
-                    entity.Add(filter);
+                    XElement attribute = new XElement("attribute");
+                    attribute.Add(new XAttribute("name", EntityHelper.fn_State_Code));
+                    entity.Add(attribute);
                 }
               
                 // Every entry is appended as given, so a name listed twice is added twice.
                 foreach (var item in attributes)
                 {
-                    XElement filter = new XElement("attribute");
-                    filter.Add(new XAttribute("name", item.attributename));
-                    entity.Add(filter);
+                    XElement attribute = new XElement("attribute");
+                    attribute.Add(new XAttribute("name", item.attributename));
+                    entity.Add(attribute);
                 }
 
                 // Adds one filter element for each checked field, in a fixed order: email, first
@@ -117,9 +117,9 @@ namespace Power_Merge.Utilities
             bool isActiveCondAvaiable = false;
             foreach (XElement entity in doc.Descendants("entity"))
             {
-                foreach (XElement condition in entity.Descendants("filter"))
+                foreach (XElement filter in entity.Descendants("filter"))
                 {
-                    condition.Remove();
+                    filter.Remove();
                     isActiveCondAvaiable = true;
                     break;
                 }

@@ -449,16 +449,16 @@ namespace Power_Merge.ViewModels
             }
         }
 
-        private SystemViewsRecord m_LinkQry = new SystemViewsRecord();
+        private SystemViewsRecord m_SelectedSystemView = new SystemViewsRecord();
         public SystemViewsRecord SelectedSystemView
         {
             get
             {
-                return m_LinkQry;
+                return m_SelectedSystemView;
             }
             set
             {
-                m_LinkQry = value;
+                m_SelectedSystemView = value;
                 RaisePropertyChanged("SelectedSystemView");
                 // A new view resets all paging, counts and texts, then starts retrieval from the
                 // first page.
@@ -672,14 +672,14 @@ namespace Power_Merge.ViewModels
                     
                     foreach (Entity entity in entityCollection.Entities)
 	                {                        
-                        SystemViewsRecord SystemViews = new SystemViewsRecord();
-                        SystemViews.Primary_Id = entity.Id;                       
-                        SystemViews.Name = UtilityFunction.GetAttributeValue(entity.GetAttributeValue<object>(SystemViewsHelper.fn_Name), SystemViewsHelper.fn_Name, entity);
-                        SystemViews.Fetch_XML = UtilityFunction.GetAttributeValue(entity.GetAttributeValue<object>(SystemViewsHelper.fn_Fetch_XML), SystemViewsHelper.fn_Fetch_XML, entity);
-                        SystemViews.Query_Type = UtilityFunction.GetAttributeValue(entity.GetAttributeValue<object>(SystemViewsHelper.fn_Query_Type), SystemViewsHelper.fn_Query_Type, entity); 
+                        SystemViewsRecord systemView = new SystemViewsRecord();
+                        systemView.Primary_Id = entity.Id;                       
+                        systemView.Name = UtilityFunction.GetAttributeValue(entity.GetAttributeValue<object>(SystemViewsHelper.fn_Name), SystemViewsHelper.fn_Name, entity);
+                        systemView.Fetch_XML = UtilityFunction.GetAttributeValue(entity.GetAttributeValue<object>(SystemViewsHelper.fn_Fetch_XML), SystemViewsHelper.fn_Fetch_XML, entity);
+                        systemView.Query_Type = UtilityFunction.GetAttributeValue(entity.GetAttributeValue<object>(SystemViewsHelper.fn_Query_Type), SystemViewsHelper.fn_Query_Type, entity); 
                         // Views whose names contain "duplicate" are not offered.
-                        if (!SystemViews.Name.ToLower().Trim().Contains("duplicate"))
-                        SystemViewsRecords.Add(SystemViews);
+                        if (!systemView.Name.ToLower().Trim().Contains("duplicate"))
+                        SystemViewsRecords.Add(systemView);
 	                }
                     // The first view is chosen automatically only when isRefreshRecords is set;
                     // changing the entity clears that flag.
@@ -694,7 +694,7 @@ namespace Power_Merge.ViewModels
             ProgressBarVisibility = Visibility.Collapsed;
         }
         /// <summary>
-        /// Retrive the records based on selected link type
+        /// Retrive the records based on selected view
         /// </summary>
         public void RetreiveSelectedViewRecords()
         {
